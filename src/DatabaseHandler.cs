@@ -41,7 +41,7 @@ namespace CommonElements
 
 			// The database file is icons.sqlite inside app_path. With FailIfMissing false, an
 			// absent file is created empty, and no schema is created here.
-			connectionStringBuilder.DataSource = ApplicationPath + "\\icons.sqlite";
+			connectionStringBuilder.DataSource = ApplicationPath + "/icons.sqlite";
 			connectionStringBuilder.FailIfMissing = false;
 			connectionStringBuilder.Locking = LockingMode.Normal;
             // Full auto-vacuum returns freed pages to the file when data rows are deleted.
@@ -98,19 +98,19 @@ namespace CommonElements
 				{
 				case "Windows 8/Metro":
 					if (icons_ostype == OSTypes.ALL)
-						icons_path += "\\Windows8\\";
+						icons_path += "/Windows8/";
 					if (icons_ostype != OSTypes.ALL && icons_ostype != OSTypes.WIN8)
 						continue;
 					break;
 				case "iPhone/iOS 7":
 					if (icons_ostype == OSTypes.ALL)
-						icons_path += "\\iOS7\\";
+						icons_path += "/iOS7/";
 					if (icons_ostype != OSTypes.ALL && icons_ostype != OSTypes.IOS7)
 						continue;
 					break;
 				case "Android":
 					if (icons_ostype == OSTypes.ALL)
-						icons_path += "\\Android\\";
+						icons_path += "/Android/";
 
 					if (icons_ostype != OSTypes.ALL && icons_ostype != OSTypes.ANDROID)
 						continue;
