@@ -96,19 +96,19 @@ namespace CommonElements
 				// processed.
 				switch (platform.Value)
 				{
-				case "Windows 8/Metro":
+				case "windows":
 					if (icons_ostype == OSTypes.ALL)
 						icons_path += "/Windows8/";
 					if (icons_ostype != OSTypes.ALL && icons_ostype != OSTypes.WIN8)
 						continue;
 					break;
-				case "iPhone/iOS 7":
+				case "ios":
 					if (icons_ostype == OSTypes.ALL)
 						icons_path += "/iOS7/";
 					if (icons_ostype != OSTypes.ALL && icons_ostype != OSTypes.IOS7)
 						continue;
 					break;
-				case "Android":
+				case "android":
 					if (icons_ostype == OSTypes.ALL)
 						icons_path += "/Android/";
 
