@@ -653,7 +653,8 @@ namespace CommonElements
 		{
 			//Insert the link into the database
 			SQLiteCommand command2 = mConnection.CreateCommand();
-			command2.CommandText = "insert into icons_to_tags (icon_id, tag_id) values (:dicon, :dtag)";
+			// A link that already exists is not inserted again, so LoadMetaFiles can run again.
+			command2.CommandText = "insert into icons_to_tags (icon_id, tag_id) select :dicon, :dtag where not exists (select 1 from icons_to_tags where icon_id = :dicon and tag_id = :dtag)";
 			command2.Parameters.Add("dicon", id);
 			command2.Parameters.Add("dtag", tag_id);
 			command2.ExecuteNonQuery();

@@ -23,6 +23,9 @@ namespace CommonElements.Tests
 			Assert.Equal("0 16 32 64", suite.Query("select group_concat(size, ' ') from (select size from files where icon_id = 1 order by size)"));
 			Assert.Equal(0L, suite.Query("select size from files where filename = 'arrow-up.eps'"));
 			Assert.Equal(7L, suite.Query("select count(*) from files where file_exists = 0 and icon_data_id is null"));
+
+			suite.Handler.LoadMetaFiles();
+			Assert.Equal(5L, suite.Query("select count(*) from icons_to_tags"));
 		}
 
 		[Fact]
