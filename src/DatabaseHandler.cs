@@ -421,7 +421,8 @@ namespace CommonElements
 					// Icons with no file between 1 and 32 never reach this update, so their large
 					// and unsized files keep whatever thumb_data_id they had.
 					command2.CommandText = "update files set thumb_data_id = :tid where icon_id = :dicon_id and (size > 32 or size = 0)";
-					command2.Parameters.Add("tid", (long)reader["icon_data_id"]);
+					// A file without data yet gives a NULL thumbnail.
+					command2.Parameters.Add("tid", reader["icon_data_id"]);
 					command2.Parameters.Add("dicon_id", (long)reader["icon_id"]);
 					command2.ExecuteNonQuery();
 				}

@@ -47,7 +47,11 @@ namespace CommonElements.Tests
 		[Fact]
 		public void CalculateThumbnailsGivesTheLargestFileUpTo32()
 		{
-			Suite suite = Suite.Loaded();
+			Suite suite = new Suite();
+			suite.Handler.LoadMetaFiles();
+			suite.Handler.CalculateThumbnails();
+			Assert.Null(suite.Handler.GetThumbData(suite.FileID("arrow-left-64.png")));
+			suite.Handler.LoadIcons();
 			suite.Handler.CalculateThumbnails();
 
 			byte[] thumb = Suite.Data("arrow-left-32.png");
