@@ -498,6 +498,7 @@ namespace CommonElements
 				// Each file must hold a JSON array of icon objects with id, platform, created,
 				// name, category, tags and files.
 				JArray icons = (JArray)serializer.Deserialize(jsonFile);
+				jsonFile.Close();
 				total += icons.Count;
 			}
 
@@ -510,6 +511,7 @@ namespace CommonElements
 				JsonSerializer serializer = new JsonSerializer();
 
 				JArray icons = (JArray)serializer.Deserialize(jsonFile);
+				jsonFile.Close();
 
 				//For each icon in the file
 				foreach (JToken icon in icons)
