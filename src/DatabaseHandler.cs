@@ -1056,8 +1056,9 @@ namespace CommonElements
 				break;
 			default:
 				// Any other category name is an FTS match against the category column, so it
-				// matches by token rather than by exact equality.
-				_finalQuery = _finalQuery.Replace("%categories%", "m.category match :dcategory");
+				// matches by token rather than by exact equality. It runs in a subquery, as SQLite
+				// takes only one MATCH on m beside the text search.
+				_finalQuery = _finalQuery.Replace("%categories%", "m.rowid in (select rowid from meta where category match :dcategory)");
 				command.Parameters.Add("dcategory", category);
 				_finalQuery = _finalQuery.Replace("%exorder%", "");
 				break;

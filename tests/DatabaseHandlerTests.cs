@@ -87,6 +87,7 @@ namespace CommonElements.Tests
 			Assert.Equal(6, newest.Count);
 
 			Assert.Equal("/PNG/128/Buildings/home-128.png", Assert.Single(handler.MakeSearch("", -1, OSTypes.ALL, "Buildings")).RelativePath);
+			Assert.Equal(4, handler.MakeSearch("left", -1, OSTypes.ALL, "Arrows").Count);
 			Assert.Equal(new long[] { 32, 32 }, handler.MakeSearch("arrow", 1, OSTypes.ALL, "All Icons").Select(item => item.Size));
 			AppIconItem svg = Assert.Single(handler.MakeSearch("arrow", 7, OSTypes.ALL, "All Icons"));
 			Assert.Equal(IconTypes.SVG, svg.Type);
