@@ -19,19 +19,15 @@ namespace CommonElements.Example
 			Directory.CreateDirectory(app_path);
 
 			//The caller's install creates the tables before the first use
-			string database = Path.Combine(app_path, "icons.sqlite");
-			if (!File.Exists(database))
-			{
-				SQLiteConnectionStringBuilder connectionStringBuilder = new SQLiteConnectionStringBuilder();
-				connectionStringBuilder.DataSource = database;
-				connectionStringBuilder.FailIfMissing = false;
-				SQLiteConnection connection = new SQLiteConnection(connectionStringBuilder.ConnectionString);
-				connection.Open();
-				SQLiteCommand command = connection.CreateCommand();
-				command.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql"));
-				command.ExecuteNonQuery();
-				connection.Close();
-			}
+			SQLiteConnectionStringBuilder connectionStringBuilder = new SQLiteConnectionStringBuilder();
+			connectionStringBuilder.DataSource = Path.Combine(app_path, "icons.sqlite");
+			connectionStringBuilder.FailIfMissing = false;
+			SQLiteConnection connection = new SQLiteConnection(connectionStringBuilder.ConnectionString);
+			connection.Open();
+			SQLiteCommand command = connection.CreateCommand();
+			command.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql"));
+			command.ExecuteNonQuery();
+			connection.Close();
 
 			DatabaseHandler handler = new DatabaseHandler(app_path, Path.GetFullPath(args[0]));
 			handler.InitializeTypes();
