@@ -5,7 +5,7 @@ using Xunit;
 namespace CommonElements.Tests
 {
 	/// <summary>
-	/// One test a job of the library, each through DatabaseHandler as a caller joins it
+	/// The tasks of the library, each run through DatabaseHandler as a caller runs it
 	/// </summary>
 	public class DatabaseHandlerTests
 	{
@@ -198,7 +198,7 @@ namespace CommonElements.Tests
 	}
 
 	/// <summary>
-	/// The rules and error paths the jobs rest on
+	/// The rules and error paths that those tasks rest on
 	/// </summary>
 	public class DatabaseHandlerRuleTests
 	{
