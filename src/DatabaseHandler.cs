@@ -543,9 +543,9 @@ namespace CommonElements
 						LinkTagToIcon(id, tag_id);
 					}
 					//Check if the icon already exists
-					SQLiteCommand exsitingCommand = mConnection.CreateCommand();
-					exsitingCommand.CommandText = "select * from icons where id = " + id;
-					using (SQLiteDataReader reader = exsitingCommand.ExecuteReader())
+					SQLiteCommand existingCommand = mConnection.CreateCommand();
+					existingCommand.CommandText = "select * from icons where id = " + id;
+					using (SQLiteDataReader reader = existingCommand.ExecuteReader())
 					{
 						//If the icon doesn't exist, insert it into the database
 						if (!reader.Read())
@@ -1013,7 +1013,7 @@ namespace CommonElements
 		/// <returns>A list of the relevant AppIconItems from the database</returns>
 		public List<AppIconItem> MakeSearch(string stext, int IconType, OSTypes OSType, string category)
 		{
-			List<AppIconItem> resultIds = new List<AppIconItem>();
+			List<AppIconItem> resultItems = new List<AppIconItem>();
 
 			// GetPlatformID inserts a platform row when the name is missing, so a search can write
 			// to the database.
@@ -1140,11 +1140,11 @@ namespace CommonElements
 					}
 
 					AppIconItem item = new AppIconItem(reader["relative_path"].ToString(), (long)reader["size"], type, os, (long)reader["id"]);
-					resultIds.Add(item);
+					resultItems.Add(item);
 				}
 			}
 
-			return resultIds;
+			return resultItems;
 		}
 		/// <summary>
 		/// Search for similar icons to the given identifier
@@ -1156,7 +1156,7 @@ namespace CommonElements
 		/// <returns>A list of AppIconItem</returns>
 		public List<AppIconItem> MakeSearchSimilar(long id, int IconType, OSTypes OSType, string category)
 		{
-			List<AppIconItem> resultIds = new List<AppIconItem>();
+			List<AppIconItem> resultItems = new List<AppIconItem>();
 			// id is a file id. It is mapped to the owning icon, and gives 0 when no file has that
 			// id.
 			long iconId = this.GetIconID(id);
@@ -1294,11 +1294,11 @@ namespace CommonElements
 					// Items carry the file id, as in the text search, so GetFileData and
 					// GetThumbData take them directly.
 					AppIconItem item = new AppIconItem(reader["relative_path"].ToString(), (long)reader["size"], type, os, (long)reader["file_id"]);
-					resultIds.Add(item);
+					resultItems.Add(item);
 				}
 			}
 
-			return resultIds;
+			return resultItems;
 		}
 		/// <summary>
 		/// Returns the title of the icon with the given identifier
@@ -1425,12 +1425,12 @@ namespace CommonElements
 			command2.ExecuteNonQuery();
 		}
 
-		public void DeleteFileByCouchbaseID(string p)
+		public void DeleteFileByCouchbaseID(string couchbase_id)
 		{
 			//Find the file and its data
 			SQLiteCommand command = mConnection.CreateCommand();
 			command.CommandText = "select f.id, f.icon_data_id from files f where f.couchbase_id = :cbid";
-			command.Parameters.Add("cbid", p);
+			command.Parameters.Add("cbid", couchbase_id);
 
 			using (SQLiteDataReader reader = command.ExecuteReader())
 			{
