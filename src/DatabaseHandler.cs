@@ -185,9 +185,8 @@ namespace CommonElements
 		/// row matched.
 		/// </summary>
 		public long UpdateOrCreateFile(long icon_id, string path, long type_id, int size, int file_exists, string cid) {
-			SQLiteCommand command = null;
 			//Find the correct download file row
-			command = mConnection.CreateCommand();
+			SQLiteCommand command = mConnection.CreateCommand();
 			command.CommandText = "update files set relative_path = :dpath, filename = :dfilename, file_exists = :dfileexists, couchbase_id = :dcid where icon_id = :dicon_id and type_id = :dtype_id and size = :dsize";
 
 			command.Parameters.Add("dpath", path);
@@ -783,7 +782,7 @@ namespace CommonElements
 			{
 				if (reader.Read())
 				{
-					count = (long)reader.GetInt64(0);
+					count = reader.GetInt64(0);
 				}
 			}
 
@@ -799,7 +798,6 @@ namespace CommonElements
 		/// <returns>The identifier of the meta data</returns>
 		public long CreateMeta(string title, string category, string tags)
 		{
-			long meta_id = 0;
 			SQLiteCommand command = mConnection.CreateCommand();
 
 			// meta is searched with match and addressed by docid or rowid. InsertID is the rowid,
@@ -810,9 +808,7 @@ namespace CommonElements
 			command.Parameters.Add("dtags", tags);
 			command.ExecuteNonQuery();
 
-			meta_id = command.InsertID;
-
-			return meta_id;
+			return command.InsertID;
 		}
 		/// <summary>
 		/// Delete meta data from the database
@@ -874,16 +870,13 @@ namespace CommonElements
 		/// <returns>The identifier of the data</returns>
 		public long CreateData(byte[] data)
 		{
-			long data_id = 0;
 			SQLiteCommand command = mConnection.CreateCommand();
 
 			command.CommandText = "insert into data (data) values (:ddata)";
 			command.Parameters.Add("ddata", data);
 			command.ExecuteNonQuery();
 
-			data_id = command.InsertID;
-
-			return data_id;
+			return command.InsertID;
 		}
 		/// <summary>
 		/// Delete a data from the database
@@ -1463,15 +1456,13 @@ namespace CommonElements
 
 			SQLiteCommand command = mConnection.CreateCommand();
 			command.CommandText = "select count(*) from files f left join icons i on f.icon_id = i.id where f.type_id = :dpng and f.file_exists = 1 and f.size > 50";
-
-			var png_id = this.GetOrCreateType("png");
-			command.Parameters.Add("dpng", png_id);
+			command.Parameters.Add("dpng", GetOrCreateType("png"));
 
 			using (SQLiteDataReader reader = command.ExecuteReader())
 			{
 				if (reader.Read())
 				{
-					count = (long)reader.GetInt64(0);
+					count = reader.GetInt64(0);
 				}
 			}
 
