@@ -13,11 +13,9 @@ namespace CommonElements
 	/// </summary>
 	public class DatabaseHandler
 	{
-		//The connection to the database
-
-		//The path to the icons
-
+		//The path to the icons and the directory of the database file
 		private string IconsRootPath, ApplicationPath;
+		//The connection to the database
 		private SQLiteConnection mConnection;
 		/// <summary>
 		/// Static, so the transaction opened by StartTransaction is shared by every
@@ -458,7 +456,7 @@ namespace CommonElements
 		/// <summary>
 		/// Get all the platforms of the database
 		/// </summary>
-		/// <returns>A list of pairs of identifier-namespace</returns>
+		/// <returns>A list of pairs of identifier-title</returns>
 		public List<KeyValuePair<long, string>> GetAllPlatforms()
 		{
 			List<KeyValuePair<long, string>> result = new List<KeyValuePair<long, string>>();
@@ -664,8 +662,8 @@ namespace CommonElements
 
 		/// <summary>
 		/// Return the identifier of a platform from its name or create it if not yet existing
-		/// <param name="platform_name">The name of the platform</param>
 		/// </summary>
+		/// <param name="platform_name">The name of the platform</param>
 		/// <returns>The identifier of the platform</returns>
 		public long GetPlatformID(string platform_name)
 		{
